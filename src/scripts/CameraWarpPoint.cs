@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class CameraWarpPoint : MonoBehaviour
+{
+    public float targetOrthoSize = 11f;
+}
