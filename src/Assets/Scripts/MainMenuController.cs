@@ -38,6 +38,7 @@ public class MainMenuController : UIController
         GameDatabase.Instance.SetValueIfKeyUnique("MusicEnabled", true);
         GameDatabase.Instance.SetValueIfKeyUnique("SoundEnabled", true);
         GameDatabase.Instance.SetValueIfKeyUnique("SelectedVehicle", "JumboRC");
+        GameDatabase.Instance.SetValueIfKeyUnique("SelectedDriverHead", DriverMenuController.achievements[0].sprite);
         GameDatabase.Instance.SetValueIfKeyUnique("Rating_HasProvidiedRating", false);
         GameDatabase.Instance.SetValueIfKeyUnique(numberOfViewsGameDatabaseKey, 0);
 
