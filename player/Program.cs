@@ -95,7 +95,7 @@ static class Program
 		return p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
 	}
 
-	// The scene, the main camera, then each shown element, indented under its parent: name "text" [frame]
+	// The scene, the main camera, the fade to black when there is one, then each shown element, indented under its parent: name "text" [frame]
 	static void PrintScreen()
 	{
 		Console.WriteLine("scene " + Application.loadedLevelName);
@@ -103,6 +103,10 @@ static class Program
 		if (main != null)
 		{
 			Console.WriteLine(string.Format("camera {0:F1} {1:F1} size {2:F1}", main.transform.position.x, main.transform.position.y, main.orthographicSize));
+		}
+		if (RacingFadeToBlack.Instance != null && RacingFadeToBlack.Instance.testColor.a > 0)
+		{
+			Console.WriteLine(string.Format("fade {0:F2}", RacingFadeToBlack.Instance.testColor.a));
 		}
 		foreach (UIElement root in UnityEngine.Object.FindObjectsOfType<UIElement>().Where(e => e.ParentElement == null))
 		{

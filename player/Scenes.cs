@@ -256,8 +256,9 @@ static class Scenes
 		TitleAndValue(product);
 		Label("Description", product, 0, -2);
 		Element<UIElement>("Icon", product, 0, 2);
-		Element<UIButton>("ListNextTemplate", templates, 0, 0, 2, 1);
-		Element<UIButton>("ListPrevTemplate", templates, 0, 0, 2, 1);
+		// A list shows these itself when there is a next or previous item
+		Hidden(Element<UIButton>("ListNextTemplate", templates, 0, 0, 2, 1));
+		Hidden(Element<UIButton>("ListPrevTemplate", templates, 0, 0, 2, 1));
 	}
 
 	static void TitleAndValue(UIButton button)

@@ -182,6 +182,7 @@ public class Vehicle5 : MonoBehaviour
 		particleObjectExplode.transform.localPosition = firePos;
 		SoundManager.Instance.PlaySound ("car_wrecked_explosion");
 		particleExplode.Play();
+		Camera.main.GetComponent<CameraShake>().StartShake(1.0f);
 		
 		motorFront.Enabled = false;
 		motorRear.Enabled = false;
@@ -366,31 +367,31 @@ public class Vehicle5 : MonoBehaviour
 				panel.ConvertToFreePanel();
 				attachments.Remove(panel);				
 			}
-			
-			// No attachments anymore, the car explodes
-			if (attachments.Count == 0)
-			{	
-				if (engineDamage < 100.0f)
-				{
-					engineDamage += 15.0f;
-					
-					if (engineDamage > 30.0f && isOnFire == false)
-					{
-						BeginEngineFireEffect();
-					}
-						
-					if (engineDamage >= 100.0f)
-					{
-						engineDamage = 100.0f;
-						CreateEngineExplosionEffect();
-						RacingLevel.Instance.OnVehicleDestroyed();
-					}
-				}				
-				EngineSound.Damage = engineDamage;
-			}
 
 			panelsToRemove.Clear();
-		}		
+		}
+			
+		// No attachments anymore, the car explodes
+		if (attachments.Count == 0)
+		{	
+			if (engineDamage < 100.0f)
+			{
+				engineDamage += 15.0f;
+				
+				if (engineDamage > 30.0f && isOnFire == false)
+				{
+					BeginEngineFireEffect();
+				}
+					
+				if (engineDamage >= 100.0f)
+				{
+					engineDamage = 100.0f;
+					CreateEngineExplosionEffect();
+					RacingLevel.Instance.OnVehicleDestroyed();
+				}
+			}				
+			EngineSound.Damage = engineDamage;
+		}
 	}
 	
 	void ResetWheels()

@@ -24,9 +24,10 @@ namespace ProGamesKit.UI
 				return false;
 			}
 			bool inside = ScreenRect.Contains(touch.position);
-			if (touch.phase == TouchPhase.Began)
+			// A press its selector handed on stands when the selector's own touch reaches it unallowed
+			if (touch.phase == TouchPhase.Began && PressAllowed)
 			{
-				pressed = inside && PressAllowed;
+				pressed = inside;
 				UpdatePressedFrameSprite(pressed, true);
 			}
 			else if (touch.phase == TouchPhase.Ended)
@@ -62,11 +63,21 @@ namespace ProGamesKit.UI
 		}
 	}
 
-	// Flips its state, stores it in the GameDatabase under gameDatabaseKey, then sends "OnToggle"
+	// Flips its state, stores it in the GameDatabase under gameDatabaseKey, then sends "OnToggle"; shows the stored state
 	public class UIToggle : UIButton
 	{
 		public bool toggleState;
 		public string frameNameOff;
+
+		protected override void OnShow()
+		{
+			bool stored;
+			if (GameDatabase.Instance.TryGetValue(gameDatabaseKey, out stored))
+			{
+				toggleState = stored;
+			}
+			base.OnShow();
+		}
 
 		protected override void OnPressed()
 		{
