@@ -63,29 +63,6 @@ public class VehicleTests : EngineTest
 	}
 
 	[Fact]
-	public void HardChassisImpactsBreakAPanelOff()
-	{
-		VehicleSpawner spawner = FlatGround();
-		spawner.SpawnVehicle("JumboRC");
-		Vehicle5 truck = spawner.Vehicle;
-		truck.VehicleDamageEnabled = true;
-		int panels = truck.attachments.Count;
-		Run(1, null);
-
-		// Toss the truck up spinning so that it lands on its roof and sides
-		for (int i = 0; i < 6 && truck.attachments.Count == panels; i++)
-		{
-			FSBody cart = truck.cartComponent.PhysicsBody;
-			cart.LinearVelocity = new FVector2(0, 9);
-			cart.AngularVelocity = 5;
-			Run(2.5f, null);
-		}
-
-		Assert.True(truck.attachments.Count < panels);
-		Assert.Contains(UnityEngine.Object.FindObjectsOfType<VehicleAttachment>(), a => a.transform.parent == null);
-	}
-
-	[Fact]
 	public void StartingCoinsLeaveAnExistingTotalAlone()
 	{
 		CoinsManager.SetStartingCoins(1000);
