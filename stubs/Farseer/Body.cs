@@ -152,7 +152,7 @@ namespace FarseerPhysics.Dynamics
 
 		public FVector2 Position
 		{
-			get => C - FVector2.Rotate(Lc, A);
+			get { return C - FVector2.Rotate(Lc, A); }
 			set
 			{
 				C = value + FVector2.Rotate(Lc, A);
@@ -162,7 +162,7 @@ namespace FarseerPhysics.Dynamics
 
 		public float Rotation
 		{
-			get => A;
+			get { return A; }
 			set
 			{
 				FVector2 origin = Position;
@@ -173,7 +173,7 @@ namespace FarseerPhysics.Dynamics
 
 		public BodyType BodyType
 		{
-			get => type;
+			get { return type; }
 			set
 			{
 				type = value;
@@ -188,13 +188,13 @@ namespace FarseerPhysics.Dynamics
 			}
 		}
 
-		public float Mass => mass;
-		public FVector2 WorldCenter => C;
+		public float Mass { get { return mass; } }
+		public FVector2 WorldCenter { get { return C; } }
 
 		// Moving the centre of mass keeps the origin in place.
 		public FVector2 LocalCenter
 		{
-			get => Lc;
+			get { return Lc; }
 			set
 			{
 				FVector2 origin = Position, old = C;
@@ -207,14 +207,14 @@ namespace FarseerPhysics.Dynamics
 		// Static bodies ignore velocities.
 		public FVector2 LinearVelocity
 		{
-			get => V;
-			set => V = type == BodyType.Static ? V : value;
+			get { return V; }
+			set { V = type == BodyType.Static ? V : value; }
 		}
 
 		public float AngularVelocity
 		{
-			get => W;
-			set => W = type == BodyType.Static ? W : value;
+			get { return W; }
+			set { W = type == BodyType.Static ? W : value; }
 		}
 
 		public bool FixedRotation
@@ -228,10 +228,10 @@ namespace FarseerPhysics.Dynamics
 		}
 
 		// Body-level material and filter setters apply to the fixtures present now.
-		public float Friction { set => Fixtures.ForEach(f => f.Friction = value); }
-		public float Restitution { set => Fixtures.ForEach(f => f.Restitution = value); }
-		public Category CollisionCategories { set => Fixtures.ForEach(f => f.CollisionCategories = value); }
-		public Category CollidesWith { set => Fixtures.ForEach(f => f.CollidesWith = value); }
+		public float Friction { set { Fixtures.ForEach(f => f.Friction = value); } }
+		public float Restitution { set { Fixtures.ForEach(f => f.Restitution = value); } }
+		public Category CollisionCategories { set { Fixtures.ForEach(f => f.CollisionCategories = value); } }
+		public Category CollidesWith { set { Fixtures.ForEach(f => f.CollidesWith = value); } }
 
 		public FSFixture CreateFixture(Shape shape)
 		{
@@ -314,9 +314,9 @@ namespace FarseerPhysics.Dynamics
 			Torque += torque;
 		}
 
-		public FVector2 GetLinearVelocityFromWorldPoint(FVector2 worldPoint) => V + FVector2.Cross(W, worldPoint - C);
+		public FVector2 GetLinearVelocityFromWorldPoint(FVector2 worldPoint) { return V + FVector2.Cross(W, worldPoint - C); }
 
-		internal bool IsDynamic => type == BodyType.Dynamic;
+		internal bool IsDynamic { get { return type == BodyType.Dynamic; } }
 
 		// Updates the fixtures' world geometry and the body's bounding box.
 		internal void Synchronize()

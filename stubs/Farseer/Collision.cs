@@ -250,7 +250,7 @@ namespace FarseerPhysics.Dynamics.Contacts
 			return true;
 		}
 
-		float MinSeparation => count > 1 ? MathF.Min(points[0].Separation, points[1].Separation) : points[0].Separation;
+		float MinSeparation { get { return count > 1 ? MathF.Min(points[0].Separation, points[1].Separation) : points[0].Separation; } }
 
 		internal void Prepare(float h, Softness soft)
 		{

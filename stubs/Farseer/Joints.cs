@@ -30,8 +30,8 @@ namespace FarseerPhysics.Dynamics.Joints
 		// Linear impulse applied to B during the last sub-step.
 		internal abstract FVector2 LinearImpulse { get; }
 
-		internal static FVector2 Arm(FSBody b, FVector2 localAnchor) => FVector2.Rotate(localAnchor - b.Lc, b.A);
-		internal static FVector2 LocalPoint(FSBody b, FVector2 worldPoint) => FVector2.Rotate(worldPoint - b.Position, -b.A);
+		internal static FVector2 Arm(FSBody b, FVector2 localAnchor) { return FVector2.Rotate(localAnchor - b.Lc, b.A); }
+		internal static FVector2 LocalPoint(FSBody b, FVector2 worldPoint) { return FVector2.Rotate(worldPoint - b.Position, -b.A); }
 	}
 
 	// Pins two bodies together at a point, with an optional motor on the relative rotation.
@@ -50,10 +50,10 @@ namespace FarseerPhysics.Dynamics.Joints
 		public bool MotorEnabled { get; set; }
 		public float MotorSpeed { get; set; }
 		public float MaxMotorTorque { get; set; }
-		public float JointSpeed => BodyB.W - BodyA.W;
+		public float JointSpeed { get { return BodyB.W - BodyA.W; } }
 
 		// Motor impulse over the last step (sub-step impulse times sub-steps) times invDt.
-		public float GetMotorTorque(float invDt) => motor.Acc * FSWorld.SubSteps * invDt;
+		public float GetMotorTorque(float invDt) { return motor.Acc * FSWorld.SubSteps * invDt; }
 
 		internal override void Prepare(float h, Softness soft)
 		{
@@ -70,7 +70,7 @@ namespace FarseerPhysics.Dynamics.Joints
 			point.Solve(BodyA, BodyB, fix);
 		}
 
-		internal override FVector2 LinearImpulse => point.Acc;
+		internal override FVector2 LinearImpulse { get { return point.Acc; } }
 	}
 
 	// Lets B slide along an axis fixed in A, with limits and a motor; no relative rotation.
@@ -146,7 +146,7 @@ namespace FarseerPhysics.Dynamics.Joints
 			angle.Solve(a, b, fix);
 		}
 
-		internal override FVector2 LinearImpulse => perp.Acc * perp.N + (damper.Acc + motor.Acc + lower.Acc - upper.Acc) * damper.N;
+		internal override FVector2 LinearImpulse { get { return perp.Acc * perp.N + (damper.Acc + motor.Acc + lower.Acc - upper.Acc) * damper.N; } }
 	}
 
 	// Glues two bodies at a point, keeping their angle; m_frequencyHz > 0 makes the angle springy.
@@ -192,6 +192,6 @@ namespace FarseerPhysics.Dynamics.Joints
 			point.Solve(BodyA, BodyB, fix);
 		}
 
-		internal override FVector2 LinearImpulse => point.Acc;
+		internal override FVector2 LinearImpulse { get { return point.Acc; } }
 	}
 }

@@ -16,25 +16,25 @@ namespace Microsoft.Xna.Framework
 			Y = y;
 		}
 
-		public float Length() => MathF.Sqrt(X * X + Y * Y);
-		public float LengthSquared() => X * X + Y * Y;
+		public float Length() { return MathF.Sqrt(X * X + Y * Y); }
+		public float LengthSquared() { return X * X + Y * Y; }
 
-		public static float Dot(FVector2 a, FVector2 b) => a.X * b.X + a.Y * b.Y;
-		public static float Cross(FVector2 a, FVector2 b) => a.X * b.Y - a.Y * b.X;
+		public static float Dot(FVector2 a, FVector2 b) { return a.X * b.X + a.Y * b.Y; }
+		public static float Cross(FVector2 a, FVector2 b) { return a.X * b.Y - a.Y * b.X; }
 
 		// Cross of a scalar (angular velocity) with a vector.
-		public static FVector2 Cross(float w, FVector2 v) => new FVector2(-w * v.Y, w * v.X);
+		public static FVector2 Cross(float w, FVector2 v) { return new FVector2(-w * v.Y, w * v.X); }
 
-		public static FVector2 operator +(FVector2 a, FVector2 b) => new FVector2(a.X + b.X, a.Y + b.Y);
-		public static FVector2 operator -(FVector2 a, FVector2 b) => new FVector2(a.X - b.X, a.Y - b.Y);
-		public static FVector2 operator -(FVector2 a) => new FVector2(-a.X, -a.Y);
-		public static FVector2 operator *(FVector2 a, float s) => new FVector2(a.X * s, a.Y * s);
-		public static FVector2 operator *(float s, FVector2 a) => new FVector2(a.X * s, a.Y * s);
-		public static FVector2 operator /(FVector2 a, float s) => new FVector2(a.X / s, a.Y / s);
+		public static FVector2 operator +(FVector2 a, FVector2 b) { return new FVector2(a.X + b.X, a.Y + b.Y); }
+		public static FVector2 operator -(FVector2 a, FVector2 b) { return new FVector2(a.X - b.X, a.Y - b.Y); }
+		public static FVector2 operator -(FVector2 a) { return new FVector2(-a.X, -a.Y); }
+		public static FVector2 operator *(FVector2 a, float s) { return new FVector2(a.X * s, a.Y * s); }
+		public static FVector2 operator *(float s, FVector2 a) { return new FVector2(a.X * s, a.Y * s); }
+		public static FVector2 operator /(FVector2 a, float s) { return new FVector2(a.X / s, a.Y / s); }
 
 		// Rotates by an angle given as cosine and sine.
-		internal static FVector2 Rotate(FVector2 v, float c, float s) => new FVector2(c * v.X - s * v.Y, s * v.X + c * v.Y);
-		internal static FVector2 Rotate(FVector2 v, float angle) => Rotate(v, MathF.Cos(angle), MathF.Sin(angle));
+		internal static FVector2 Rotate(FVector2 v, float c, float s) { return new FVector2(c * v.X - s * v.Y, s * v.X + c * v.Y); }
+		internal static FVector2 Rotate(FVector2 v, float angle) { return Rotate(v, MathF.Cos(angle), MathF.Sin(angle)); }
 		internal static FVector2 Normalize(FVector2 v)
 		{
 			float len = v.Length();
@@ -63,13 +63,18 @@ namespace FarseerPhysics.Collision
 		public FVector2 LowerBound;
 		public FVector2 UpperBound;
 
-		public bool Overlaps(AABB o) => LowerBound.X <= o.UpperBound.X && o.LowerBound.X <= UpperBound.X
-			&& LowerBound.Y <= o.UpperBound.Y && o.LowerBound.Y <= UpperBound.Y;
-
-		internal AABB Union(AABB o) => new AABB
+		public bool Overlaps(AABB o)
 		{
-			LowerBound = new FVector2(MathF.Min(LowerBound.X, o.LowerBound.X), MathF.Min(LowerBound.Y, o.LowerBound.Y)),
-			UpperBound = new FVector2(MathF.Max(UpperBound.X, o.UpperBound.X), MathF.Max(UpperBound.Y, o.UpperBound.Y))
-		};
+			return LowerBound.X <= o.UpperBound.X && o.LowerBound.X <= UpperBound.X && LowerBound.Y <= o.UpperBound.Y && o.LowerBound.Y <= UpperBound.Y;
+		}
+
+		internal AABB Union(AABB o)
+		{
+			return new AABB
+			{
+				LowerBound = new FVector2(MathF.Min(LowerBound.X, o.LowerBound.X), MathF.Min(LowerBound.Y, o.LowerBound.Y)),
+				UpperBound = new FVector2(MathF.Max(UpperBound.X, o.UpperBound.X), MathF.Max(UpperBound.Y, o.UpperBound.Y))
+			};
+		}
 	}
 }

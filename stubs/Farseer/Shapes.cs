@@ -29,7 +29,7 @@ namespace FarseerPhysics.Collision.Shapes
 
 		public float Radius { get; set; }
 
-		internal override Shape Clone() => new CircleShape(Radius, Density);
+		internal override Shape Clone() { return new CircleShape(Radius, Density); }
 	}
 
 	// A convex polygon in body coordinates.
@@ -62,7 +62,7 @@ namespace FarseerPhysics.Collision.Shapes
 			Vertices.Add(center + FVector2.Rotate(new FVector2(-hx, hy), c, s));
 		}
 
-		internal override Shape Clone() => new PolygonShape(Vertices, Density);
+		internal override Shape Clone() { return new PolygonShape(Vertices, Density); }
 	}
 }
 

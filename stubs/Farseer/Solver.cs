@@ -47,7 +47,7 @@ namespace FarseerPhysics.Dynamics
 			WarmStart(a, b);
 		}
 
-		public float Velocity(FSBody a, FSBody b) => FVector2.Dot(N, b.V - a.V) + Rb * b.W - Ra * a.W;
+		public float Velocity(FSBody a, FSBody b) { return FVector2.Dot(N, b.V - a.V) + Rb * b.W - Ra * a.W; }
 
 		public void Apply(FSBody a, FSBody b, float impulse)
 		{

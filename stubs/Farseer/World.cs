@@ -25,8 +25,8 @@ namespace FarseerPhysics.Dynamics
 
 		public FVector2 Gravity { get; set; } = new FVector2(0, -9.8f);
 
-		internal void AddBody(FSBody body) => bodies.Add(body);
-		internal int NextFixtureId() => ++fixtureIds;
+		internal void AddBody(FSBody body) { bodies.Add(body); }
+		internal int NextFixtureId() { return ++fixtureIds; }
 
 		public void AddJoint(FSJoint joint)
 		{
@@ -250,7 +250,7 @@ namespace FarseerPhysics.Dynamics
 			return true;
 		}
 
-		bool Alive(Contact c) => !c.FixtureA.Destroyed && !c.FixtureB.Destroyed && c.FixtureA.Body.World == this && c.FixtureB.Body.World == this;
+		bool Alive(Contact c) { return !c.FixtureA.Destroyed && !c.FixtureB.Destroyed && c.FixtureA.Body.World == this && c.FixtureB.Body.World == this; }
 
 		// Raises the body's OnCollision handlers; false if any returns false.
 		static bool RaiseCollision(FSFixture own, FSFixture other, Contact c)

@@ -40,12 +40,7 @@ public class VehicleSpawner : MonoBehaviour
 
 	public void Respawn()
 	{
-		string vehicleName = GameDatabase.Instance.GetValue<string>("SelectedVehicle");
-		if (VehicleParts.FindVehicleSetup(vehicleName ?? string.Empty) == null)
-		{
-			vehicleName = VehicleParts.Instance.vehicles[0].name;
-		}
-		SpawnVehicle(vehicleName);
+		SpawnVehicle(GameDatabase.Instance.GetValue<string>("SelectedVehicle"));
 	}
 
 	public void DestroyVehicle()
@@ -140,12 +135,7 @@ public class VehicleSpawner : MonoBehaviour
 		vehicle.attachments.AddRange(panels);
 		vehicle.Create(VehicleDefinition, VehicleParts.CalculateUpgradedParam(setup, setup.handling, setup.maxHandling));
 
-		string dustParticle = RacingLevel.Instance != null ? RacingLevel.Instance.dustParticleName : defaultDustParticle;
-		if (Resources.Load("ParticleEffects/" + dustParticle) == null)
-		{
-			dustParticle = defaultDustParticle;
-		}
-		vehicle.CreateParticleEffects(dustParticle);
+		vehicle.CreateParticleEffects(RacingLevel.Instance != null ? RacingLevel.Instance.dustParticleName : defaultDustParticle);
 
 		Vehicle = vehicle;
 
@@ -161,49 +151,13 @@ public class VehicleSpawner : MonoBehaviour
 		}
 	}
 
-	// The parts saved for this vehicle, falling back to its setup's parts
+	// The parts saved for this vehicle; the panel kit names the body, and a new profile gets the first driver head
 	VehicleParts.VehicleDefintion CreateDefinition(string vehicleName)
 	{
 		GameDatabase db = GameDatabase.Instance;
-		VehicleParts.VehicleSetup setup = VehicleParts.FindVehicleSetup(vehicleName);
-
-		// The panel kit names the body
-		VehicleParts.Body body = VehicleParts.FindBody(db.GetValue<string>(vehicleName + "PanelKit"));
-		if (body == null)
-		{
-			body = VehicleParts.FindBody(db.GetValue<string>(vehicleName + "Body"));
-		}
-		if (body == null)
-		{
-			body = VehicleParts.FindBody(setup.body);
-		}
-
-		VehicleParts.Wheel wheel = VehicleParts.FindWheel(db.GetValue<string>(vehicleName + "Wheel"), setup.level);
-		if (wheel == null)
-		{
-			wheel = VehicleParts.FindWheel(setup.wheel, setup.level);
-		}
-
-		VehicleParts.Engine engine = VehicleParts.FindEngine(db.GetValue<string>(vehicleName + "Engine"));
-		if (engine == null)
-		{
-			engine = VehicleParts.FindEngine(setup.engine);
-		}
-
-		VehicleParts.Suspension suspension = VehicleParts.FindSuspension(db.GetValue<string>(vehicleName + "Suspension"));
-		if (suspension == null)
-		{
-			suspension = VehicleParts.FindSuspension(setup.suspension);
-		}
-
-		// A new profile has no head chosen: the first one
-		VehicleParts.DriverHead head = VehicleParts.FindDriverHead(db.GetValue<string>("SelectedDriverHead"));
-		if (head == null && VehicleParts.Instance.driverheads.Count > 0)
-		{
-			head = VehicleParts.Instance.driverheads[0];
-		}
-
-		return new VehicleParts.VehicleDefintion(body, engine, wheel, suspension, head, setup);
+		string head = db.GetValue<string>("SelectedDriverHead") ?? VehicleParts.Instance.driverheads[0].name;
+		return new VehicleParts.VehicleDefintion(db.GetValue<string>(vehicleName + "PanelKit"), db.GetValue<string>(vehicleName + "Engine"),
+			db.GetValue<string>(vehicleName + "Wheel"), db.GetValue<string>(vehicleName + "Suspension"), head, vehicleName);
 	}
 
 	// World size from the frame's pixel size

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using FarseerPhysics.Collision.Shapes;
 using FarseerPhysics.Dynamics;
 using FarseerPhysics.Dynamics.Contacts;
-using ProGamesKit.Sprite;
 
 // A wheel of the truck: a circle body that grips the ground and knows when it touches it
 public class Wheel : MonoBehaviour
@@ -41,14 +40,6 @@ public class Wheel : MonoBehaviour
 	public void Create(Vector2 position, VehicleParts.Wheel definition)
 	{
 		radius = definition.radius;
-
-		WorldSprite sprite = GetComponent<WorldSprite>();
-		if (sprite == null)
-		{
-			sprite = gameObject.AddComponent<WorldSprite>();
-		}
-		sprite.size = new Vector2(radius * 2.0f, radius * 2.0f);
-		sprite.Create(definition.sprite);
 
 		body = new FSBody(FSWorldComponent.PhysicsWorld);
 		body.Position = new FVector2(position.x, position.y);

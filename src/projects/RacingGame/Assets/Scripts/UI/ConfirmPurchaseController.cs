@@ -1,18 +1,10 @@
 using UnityEngine;
 using ProGamesKit.UI;
 
-public class ConfirmPurchaseController : UIController
+// The purchase question: a modal dialog like IAPMessageController, with a price, that hands OK and Cancel to the modal listener
+public class ConfirmPurchaseController : IAPMessageController
 {
-	public UIElement message;
 	public UIElement price;
-	
-	public string Message
-	{
-		set
-		{
-			this.message.TextValue = value;
-		}
-	}
 	
 	// "~ N" for coins, "% N" for gems
 	public void SetPriceText (int priceCoins, int priceGems)
@@ -27,35 +19,14 @@ public class ConfirmPurchaseController : UIController
 
 	public override void ProcessMessage (UIElement sender, string message)
 	{
-		// Process messages from buttons.
-		if (sender.GetType() == typeof(UIButton))
+		if (sender.GetType() == typeof(UIButton) && ((UIButton)sender).onPressedMessage == "OK")
 		{
-			UIButton button = (UIButton)sender;
-			
-			// Forward the answer to whoever asked.
-			switch (button.onPressedMessage)
-			{
-				case "OK":
-				case "Cancel":
-					UISystem.Instance.ModalListner.ProcessMessage(sender, message);
-					break;
-			}
+			UISystem.Instance.ModalListner.ProcessMessage(sender, message);
 		}
-	}
-	
-	protected override void OnShow ()
-	{
-		// Register as the holder of the modal dialog.
-		UISystem.Instance.ModalDialog = this;
-		
-		base.OnShow ();
-	}
-	
-	protected override void OnHide ()
-	{
-		// Unregister as the holder of the modal dialog.
-		UISystem.Instance.ModalDialog = null;
-		
-		base.OnHide ();
+		else
+		{
+			// Cancel is forwarded as in any message dialog
+			base.ProcessMessage(sender, message);
+		}
 	}
 }
