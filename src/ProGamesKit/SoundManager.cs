@@ -8,13 +8,11 @@ namespace ProGamesKit
 		static SoundManager instance;
 		bool musicEnabled = true;
 		string music;
+		string playing;
 
 		public static SoundManager Instance { get { return instance ?? (instance = new SoundManager()); } }
 
 		public bool SoundEnabled { get; set; } = true;
-
-		// The music playing now, null when none
-		public string CurrentMusic { get; private set; }
 
 		// Off stops the music; on lets the next PlayMusic play
 		public bool MusicEnabled
@@ -62,9 +60,9 @@ namespace ProGamesKit
 
 		void SetCurrent(string name)
 		{
-			if (CurrentMusic != name)
+			if (playing != name)
 			{
-				CurrentMusic = name;
+				playing = name;
 				Debug.Log("Music " + (name ?? "off"));
 			}
 		}
