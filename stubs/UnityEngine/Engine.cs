@@ -195,8 +195,6 @@ namespace UnityEngine
 		public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
 		public static string GetString(string key) { string v; return Prefs.TryGetValue(key, out v) ? v : ""; }
 		public static void SetString(string key, string value) { Prefs[key] = value; }
-		public static int GetInt(string key) { int v; return int.TryParse(GetString(key), out v) ? v : 0; }
-		public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
 
 		public static void Save()
 		{
@@ -267,9 +265,8 @@ namespace UnityEngine
 	public class ParticleSystem : Component
 	{
 		public float emissionRate { get; set; }
-		public bool isPlaying { get; private set; }
 
-		public void Play() { isPlaying = true; }
+		public void Play() { }
 	}
 
 	public class Material : Object { }
