@@ -83,7 +83,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if ((f.IsPublic || engine || f.IsDefined(typeof(SerializeField), true)) && !f.IsInitOnly && !f.IsNotSerialized && !typeof(Delegate).IsAssignableFrom(f.FieldType))
+					if ((f.IsPublic || engine || f.IsDefined(typeof(SerializeField), true)) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && !typeof(Delegate).IsAssignableFrom(f.FieldType))
 					{
 						f.SetValue(to, CopyValue(f.GetValue(from), map));
 					}
@@ -121,7 +121,7 @@ namespace UnityEngine
 				}
 				return list;
 			}
-			if (v.GetType().IsSerializable && !(v is Delegate))
+			if (v.GetType().IsDefined(typeof(SerializableAttribute), false) && !(v is Delegate))
 			{
 				object copy = Activator.CreateInstance(v.GetType(), true);
 				CopyFields(v, copy, map);
