@@ -44,12 +44,15 @@ static class Program
 					PrintScreen();
 					break;
 				case "quit":
-					return;
+					Application.Quit();
+					break;
 				default:
 					Console.WriteLine("Unknown command: " + line);
 					break;
 			}
 		}
+		// Unity keeps PlayerPrefs when the game closes
+		PlayerPrefs.Save();
 	}
 
 	static void Run(float seconds)

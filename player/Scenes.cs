@@ -50,7 +50,7 @@ static class Scenes
 		Nav("Drivers", main, -12, -2, "DriverMenu");
 		Nav("Settings", main, -12, -4, "SettingsMenu");
 		Nav("Store", main, -6, 4, "StoreMenu");
-		Nav("GemStore", main, -6, 2, "GemStore");
+		Nav("GemStoreButton", main, -6, 2, "GemStore");
 		Nav("Offer", main, -6, 0, "OfferPromotion");
 		Nav("Rate", main, -6, -2, "RequestRating");
 		Button("SetNextLevel", main, -6, -4, "SetNextLevel", "Mountains01");
@@ -97,9 +97,10 @@ static class Scenes
 		Label("ItemTitle", garage.upgradeItemSelector, 0, 3);
 		garage.currentItemUpgradeElement = Hidden(Button("Upgrade", garage, 0, -5.5f, ""));
 		garage.currentItemUpgradeMeter = Hidden(Element<UISegmentMeter>("UpgradeMeter", garage, 0, -7));
-		garage.carHandlingMeter = Element<UISegmentMeter>("Handling", garage, -13, 3);
-		garage.carPowerMeter = Element<UISegmentMeter>("Power", garage, -13, 1);
-		garage.carGripMeter = Element<UISegmentMeter>("Grip", garage, -13, -1);
+		// A tap on a meter opens its category
+		garage.carHandlingMeter = Element<UISegmentMeter>("Handling", Button("HandlingUpgrade", garage, -13, 3, "ShowHandlingUpgrade"), 0, 0);
+		garage.carPowerMeter = Element<UISegmentMeter>("Power", Button("PowerUpgrade", garage, -13, 1, "ShowPowerUpgrade"), 0, 0);
+		garage.carGripMeter = Element<UISegmentMeter>("Grip", Button("GripUpgrade", garage, -13, -1, "ShowGripUpgrade"), 0, 0);
 		Nav("Back", garage, -14, -8, "MainMenu");
 
 		DriverMenuController drivers = Screen<DriverMenuController>("DriverMenu");

@@ -24,6 +24,7 @@ public class MenuJobTests
 			player.Save(db => db.SetValue("MainMenu_NumberOfViews", 21));
 			string screen = player.Run("wait 3", "screen")[0];
 			Assert.Contains("OfferPromotion \"\"", screen);
+			Assert.Contains("Title \"Special Offer\"", screen);
 			Assert.DoesNotContain("MainMenu \"\"", screen);
 		}
 	}
@@ -135,7 +136,7 @@ public class MenuJobTests
 		{
 			string[] screens = player.Run("wait 3", "press Garage", "wait 0.5", "screen", "press Wheels", "press Upgrade", "wait 0.2", "screen",
 				"press ListNext", "press Off Road", "press OK", "wait 0.2", "screen", "press ListNext", "press Slicks", "press OK", "press ListNext", "press Monster Tread", "wait 0.2", "screen",
-				"press Cancel", "press ListPrev", "wait 0.2", "screen");
+				"press Cancel", "press ListPrev", "wait 0.2", "screen", "press Power", "wait 0.2", "screen");
 
 			Assert.Contains("ItemTitle \"JumboRC\"", screens[0]);
 			Assert.Contains("Grip \"200/100\"", screens[0]);
@@ -150,6 +151,7 @@ public class MenuJobTests
 			Assert.Contains("Message \"You need more gems!\"", screens[3]);
 			Assert.Contains("ItemTitle \"Slicks\"", screens[4]);
 			Assert.DoesNotContain("InsufficientGems", screens[4]);
+			Assert.Contains("ItemTitle \"V6\"", screens[5]);
 		}
 	}
 
@@ -158,8 +160,8 @@ public class MenuJobTests
 	{
 		using (PlayerRun player = new PlayerRun())
 		{
-			string[] screens = player.Run(With(new[] { "wait 3", "press Drivers", "wait 0.5", "press ListNext", "wait 0.2", "screen", "press TierSelectorButton", "press Back" },
-				PlayerRun.ToRace.Skip(1).Concat(new[] { "screen" }).ToArray()));
+			player.Run("wait 3", "press Drivers", "wait 0.5", "press ListNext", "press TierSelectorButton", "press Back", "press Quit", "wait 1");
+			string[] screens = player.Run(With(new[] { "wait 3", "press Drivers", "wait 0.5", "screen", "press Back" }, PlayerRun.ToRace.Skip(1).Concat(new[] { "screen" }).ToArray()));
 
 			Assert.Contains("DriverName \"Bear\"", screens[0]);
 			Assert.Contains("Progress \"", screens[1]);
@@ -173,12 +175,13 @@ public class MenuJobTests
 	{
 		using (PlayerRun player = new PlayerRun())
 		{
-			string[] screens = player.Run("wait 3", "press Store", "wait 0.5", "screen", "press IAPProductButton_0", "wait 0.5", "screen");
+			string[] screens = player.Run("wait 3", "press Store", "wait 0.5", "screen", "press IAPProductButton_0", "wait 0.5", "screen", "press Back", "press GemStoreButton", "wait 0.5", "screen");
 			Assert.Contains("Title \"Handful of Coins\"", screens[0]);
 			Assert.Contains("Description \"~ 1000\"", screens[0]);
 			Assert.Contains("Title \"Chest of Coins\"", screens[0]);
 			Assert.Contains("refused", player.Log);
 			Assert.Contains("Coins \"1000\"", screens[1]);
+			Assert.Contains("Title \"Handful of Gems\"", screens[2]);
 
 			player.products = Path.Combine(player.dataPath, "NoProducts.txt");
 			Directory.CreateDirectory(player.dataPath);

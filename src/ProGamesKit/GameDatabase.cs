@@ -43,9 +43,9 @@ namespace ProGamesKit
 			}
 		}
 
+		// SetValue keeps PlayerPrefs current, so they reach disk here or when the game ends
 		public void Save()
 		{
-			PlayerPrefs.SetString(prefsKey, string.Join("\n", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value))));
 			PlayerPrefs.Save();
 		}
 
@@ -79,6 +79,7 @@ namespace ProGamesKit
 		public void SetValue<T>(string key, T value)
 		{
 			values[key] = IsPlain(typeof(T)) ? Convert.ToString(value, CultureInfo.InvariantCulture) : Serializer.Serialize(value);
+			PlayerPrefs.SetString(prefsKey, string.Join("\n", values.Select(v => Uri.EscapeDataString(v.Key) + "=" + Uri.EscapeDataString(v.Value))));
 		}
 
 		public bool SetValueIfKeyUnique<T>(string key, T value)

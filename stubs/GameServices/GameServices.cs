@@ -31,7 +31,12 @@ namespace ProGamesKit
 
 		public static List<IAPProduct> AvailableProducts { get; private set; }
 
-		public static void InitIAP() { Debug.Log("[GameServices] IAP initialised"); }
+		// As a store's initialisation does, it fetches the product list
+		public static void InitIAP()
+		{
+			RequestProductInfo();
+			Debug.Log("[GameServices] IAP initialised");
+		}
 
 		// The store's list: GameServicesProducts.txt beside the game, or the file GAMESERVICES_PRODUCTS names
 		public static List<IAPProduct> RequestProductInfo()
