@@ -31,10 +31,13 @@ namespace ProGamesKit
 
 		public static List<IAPProduct> AvailableProducts { get; private set; }
 
-		// As a store's initialisation does, it fetches the product list
+		// As a store's initialisation does, it fetches the product list, once
 		public static void InitIAP()
 		{
-			RequestProductInfo();
+			if (AvailableProducts == null)
+			{
+				RequestProductInfo();
+			}
 			Debug.Log("[GameServices] IAP initialised");
 		}
 
