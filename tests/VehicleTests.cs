@@ -63,6 +63,24 @@ public class VehicleTests : EngineTest
 	}
 
 	[Fact]
+	public void AttachmentWithoutSpriteOrOutlineIsABoxThatBreaksOffAsAFreePanel()
+	{
+		VehicleSpawner spawner = FlatGround();
+		spawner.SpawnVehicle("JumboRC");
+		FSBody cart = spawner.Vehicle.cartComponent.PhysicsBody;
+		GameObject panelObject = new GameObject("Panel");
+		panelObject.transform.parent = spawner.Vehicle.transform;
+		VehicleAttachment panel = panelObject.AddComponent<VehicleAttachment>();
+		panel.CreateShapeOnly(cart, "NoSuchShape", new Vector2(1, 1));
+		panel.ConvertToFreePanel();
+		VehicleAttachment head = new GameObject("Head").AddComponent<VehicleAttachment>();
+		head.Create(cart, "NoSuchShape");
+
+		Assert.True(panel.body.Mass > 0);
+		Assert.True(head.body.Mass > 0);
+	}
+
+	[Fact]
 	public void StartingCoinsLeaveAnExistingTotalAlone()
 	{
 		CoinsManager.SetStartingCoins(1000);

@@ -77,7 +77,10 @@ public class Checkpoint : MonoBehaviour
         else
         {
             Animation anim = GetComponentInChildren<Animation>();
-            anim.Play(animNameOnCleared);
+            if (anim != null)
+            {
+                anim.Play(animNameOnCleared);
+            }
             playingClearAnim = true;
         }
 

@@ -586,9 +586,9 @@ public class Vehicle5 : MonoBehaviour
 		
 		if (launchingRPM > 0.0f)
 		{
-			launchingRPM -= 3500.0f * Time.fixedDeltaTime;
+			launchingRPM -= 3500.0f * Time.deltaTime;
 			
-			cart.ApplyForce(new Microsoft.Xna.Framework.FVector2(engineTorque * launchingRPM / 8000.0f, 0.0f));
+			cart.ApplyForce(new Microsoft.Xna.Framework.FVector2(engineTorque * launchingRPM / 8000.0f * Time.deltaTime / Time.fixedDeltaTime, 0.0f));
 			wheelSpeed1 = Mathf.Max(launchingRPM, wheelSpeed1);
 		}
 		

@@ -438,7 +438,18 @@ public class RacingLevel : Level
 		}
 		catch (System.Exception e)
 		{
-			ChangeState ("PreGame");
+			Debug.LogException(e);
+
+			// Without a landscape there is nothing to race on: create mode, as when the level fails to load
+			if (landscape == null)
+			{
+				landscape = new SplineLandscape();
+				ChangeState ("CreateLevel");
+			}
+			else
+			{
+				ChangeState ("PreGame");
+			}
 		}
 	}
 	
@@ -809,6 +820,10 @@ public class RacingLevel : Level
 		GameDatabase gameDB = GameDatabase.Instance;
 
 		string levelName = gameDB.GetValue<string>("NextLevelName");
+		if (string.IsNullOrEmpty(levelName))
+		{
+			levelName = defaultLevelName;
+		}
 
 		CompletionBonusGems = 0;
 		if (levelCompleted)

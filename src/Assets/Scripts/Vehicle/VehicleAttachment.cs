@@ -41,7 +41,7 @@ public class VehicleAttachment : MonoBehaviour
 		body.BodyType = BodyType.Dynamic;
 		body.FixedRotation = false;
 
-		float scale = s.size.x / s.Sprite.pixelWidth;
+		float scale = s != null ? s.size.x / s.Sprite.pixelWidth : 1;
 		fixtures = CreateAttachmentShape(shapeName, size, Vector2.zero, body, 0.05f, scale, out shapes);
 		foreach(FSFixture fix in fixtures)
 		{
@@ -76,7 +76,7 @@ public class VehicleAttachment : MonoBehaviour
 		}
 
 		destroyOnInvTimeout = false;
-		float scale = s.size.x / s.Sprite.pixelWidth;
+		float scale = s != null ? s.size.x / s.Sprite.pixelWidth : 1;
 
 		// Create shape straight onto vehicle body
 		fixtures = CreateAttachmentShape(shapeName, size, localTransform, attachTo, 0.001f, scale, out shapes);
@@ -93,7 +93,7 @@ public class VehicleAttachment : MonoBehaviour
 	{
 		if(invulnerableTimer > 0)
 		{
-			invulnerableTimer -= Time.fixedDeltaTime;
+			invulnerableTimer -= Time.deltaTime;
 
 			// Remove old debris after delay
 			if(destroyOnInvTimeout && invulnerableTimer <= 0)
@@ -189,6 +189,7 @@ public class VehicleAttachment : MonoBehaviour
 			Debug.LogWarning("VehicleAttachment Physics shape not found \"" + physicsDefName + "\"");
 			PolygonShape pshape = new PolygonShape(density);
 			pshape.SetAsBox(size.x, size.y, new FVector2(localTransform.x, localTransform.y), 0);
+			shapeList.Add(pshape);
 			fixtureList.Add(attachTo.CreateFixture(pshape));
 		}
 		else

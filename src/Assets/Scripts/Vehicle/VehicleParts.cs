@@ -92,6 +92,9 @@ public class VehicleParts
     	if(_instance == null)
     	{
     		_instance = LoadFromResource(resourceName);
+    		if(_instance != null) {
+    			_instance.loadedResources.Add(resourceName);
+    		}
     	}
     	else
     	{
