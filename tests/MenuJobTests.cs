@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // The menu jobs, played through the player as a person would
@@ -198,11 +199,13 @@ public class MenuJobTests
 	{
 		using (PlayerRun player = new PlayerRun())
 		{
-			string[] screens = player.Run("wait 3", "press Offer", "wait 0.5", "screen", "press Cancel", "wait 0.2", "screen");
+			string[] screens = player.Run("wait 3", "press Offer", "wait 0.5", "screen", "press Cancel", "wait 0.2", "screen", "press Offer", "wait 0.5", "screen");
 
 			Assert.Contains("Title \"Special Offer\"", screens[0]);
 			Assert.Contains("Description \"% 500\"", screens[0]);
 			Assert.Contains("MainMenu \"\"", screens[1]);
+			// Shown again, it still has one purchase button
+			Assert.Single(Regex.Matches(screens[2], "IAPProductButton_-1 "));
 		}
 	}
 
@@ -211,9 +214,10 @@ public class MenuJobTests
 	{
 		using (PlayerRun player = new PlayerRun())
 		{
-			string[] screens = player.Run("wait 3", "press Rate", "press Cancel", "wait 0.2", "screen", "press Rate", "press Already", "wait 0.2", "screen", "press OK", "wait 0.2", "screen");
+			string[] screens = player.Run("wait 3", "press Rate", "press Cancel", "wait 0.2", "screen", "press Rate", "press Already", "wait 0.2", "screen", "press Rate", "press OK", "wait 0.2", "screen");
 			Assert.Contains("MainMenu \"\"", screens[0]);
-			Assert.Contains("RequestRating \"\"", screens[1]);
+			Assert.Contains("MainMenu \"\"", screens[1]);
+			Assert.DoesNotContain("RequestRating", screens[1]);
 			Assert.Contains("MainMenu \"\"", screens[2]);
 			Assert.Contains("OpenURL market://details?id=com.PrireRio.StuntTruckRacing", player.Output);
 

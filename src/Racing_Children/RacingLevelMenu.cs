@@ -45,7 +45,10 @@ public class RacingLevelMenu : UIController
 				{
 					Debug.Log("Loading level header info: \"" + o.name + "\"");
 					LevelDefinition<string> levelHeader = LoadLevelHeader(o as TextAsset, o.name);
-					levelDefs.Add(levelHeader);
+					if (levelHeader != null)
+					{
+						levelDefs.Add(levelHeader);
+					}
 				}
 	
 				levelDefs = levelDefs.OrderBy(l => l.tier).
@@ -56,7 +59,7 @@ public class RacingLevelMenu : UIController
 			}
 			else
 			{
-				levelDefs = LoadLevelHeadersFromResource(levelHeadersFileName);
+				levelDefs = LoadLevelHeadersFromResource(levelHeadersFileName) ?? new List<LevelDefinition<string>>();
 			}
 			
 			// Remove negative sorts which will be levels out of the list.
@@ -261,7 +264,7 @@ public class RacingLevelMenu : UIController
 		
 		levelSelector.InitialiseItemList(itemList.ToArray(), 16f);
 		
-		levelSelector.SetSwipeOffsetToIndex(selectedTier);
+		levelSelector.SetSwipeOffsetToIndex(lastShownLevelIndex[selectedTier]);
 		
 		CoinsTally.Instance.Show();
 		GemsTally.Instance.Show();

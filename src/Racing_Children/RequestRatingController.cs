@@ -37,6 +37,7 @@ public class RequestRatingController : UIController
 				{
 					GameDatabase.Instance.SetValue(hasProvidedRatingKey, true);
 					GameDatabase.Instance.Save();
+					UISystem.Instance.NavigateTo("MainMenu");
 				}
 				break;
 				

@@ -18,6 +18,7 @@ using UnityEngine;
 public class OfferPromotionController : UIController
 {
     private const string productId = "promo1";
+    private UIButton button;
 
     #region Public Methods
 
@@ -59,7 +60,7 @@ public class OfferPromotionController : UIController
                     string.Equals(p.productId.ToLower(), productId.ToLower()));
 			if (product != null)
 			{
-				UIButton button = PurchaseController.CreatePurchaseItem(product, -1, transform);
+				button = PurchaseController.CreatePurchaseItem(product, -1, transform);
 			}
         }
 
@@ -68,6 +69,11 @@ public class OfferPromotionController : UIController
 
     protected override void OnHide()
     {
+        // A new button is made at each show
+        if (button != null)
+        {
+            Destroy(button.gameObject);
+        }
         base.OnHide();
     }
 

@@ -88,6 +88,8 @@ public class RacingListSelector : UIElement {
 				base.ProcessMessage(sender, message);
 				break;
 			}
+		} else {
+			base.ProcessMessage(sender, message);
 		}
 	}
 
@@ -186,9 +188,9 @@ public class RacingListSelector : UIElement {
 	}
 
 	void CreateCurrentItem() {
-        object currentItemWorld = itemList[currentItemIndex];
+        object currentItemWorld = itemList.Length > 0 ? itemList[currentItemIndex] : null;
 		
-		if (OnNewItemGenerated != null) {
+		if (OnNewItemGenerated != null && itemList.Length > 0) {
 			var args = new ListSelectorEventArgs();
 			args.listItem = currentItemWorld;
 			args.listItemIndex = currentItemIndex;
@@ -322,7 +324,7 @@ public class RacingListSelector : UIElement {
 		if ((itemList.Length & 1) == 0)
 			result.x += crumbSpacing / 2;
 		else
-			result.x += crumbSpacing;
+			result.x += crumbSpacing / 2;
 		result.x += crumbSpacing * index;
 		return result;
 	}

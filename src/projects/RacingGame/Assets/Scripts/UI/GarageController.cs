@@ -270,6 +270,7 @@ public class GarageController : UIController
 	{
 		// Unregister as the holder of the modal dialog.
 		UISystem.Instance.ModalListner = null;
+		this.upgradeItemSelector.OnNewItemGenerated -= this.upgradeItemSelector_OnNewItemGenerated;
 		
 		base.OnHide ();
 	}
@@ -581,7 +582,10 @@ public class GarageController : UIController
 		}
 		else
 		{
-			this.currentItemUpgradeElement.RequestHide();
+			if (this.currentItemUpgradeElement != null)
+			{
+				this.currentItemUpgradeElement.RequestHide();
+			}
 			
 			if (this.currentItemUpgradeMeter != null)
 			{

@@ -34,7 +34,7 @@ public class RacingSwipeSelector : UIElement
 		this.itemSpacing = itemSpacing;
 
 		if (itemListParent != null)
-			Destroy(itemListParent);
+			Destroy(itemListParent.gameObject);
 
 		itemListParent = new GameObject("ItemList", typeof(UIElement)).GetComponent<UIElement>();
 		itemListParent.transform.parent = transform;
@@ -90,9 +90,9 @@ public class RacingSwipeSelector : UIElement
 				default:
 				break;
 			}
-
-			base.ProcessMessage(sender, message);
 		}
+
+		base.ProcessMessage(sender, message);
 	}
 
 	public override void UpdateUI (float deltaTime)
@@ -124,9 +124,9 @@ public class RacingSwipeSelector : UIElement
 			}
 
 			// Apply swipe/momentum offset.
-			Vector3 pos = itemListParent.transform.position;
+			Vector3 pos = itemListParent.transform.localPosition;
 			pos.x = swipeOffset;
-			itemListParent.transform.position = pos;
+			itemListParent.transform.localPosition = pos;
 
 			// Clip membas.
 			for (int i = 0; i < itemListElements.Length; i++)
@@ -274,7 +274,7 @@ public class RacingSwipeSelector : UIElement
 		}
 		else
 		{
-			gameObjectLoc.x += crumbSpacing;
+			gameObjectLoc.x += crumbSpacing / 2;
 		}
 		gameObjectLoc.x += crumbSpacing * index;
 		return gameObjectLoc;
