@@ -21,34 +21,43 @@ static class Program
 		{
 			string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 			string rest = string.Join(" ", words.Skip(1));
-			switch (words.Length == 0 ? "" : words[0])
+			try
 			{
-				case "":
-					break;
-				case "wait":
-					Run(float.Parse(rest));
-					break;
-				case "press":
-					Press(rest, 0);
-					break;
-				case "swipe":
-					Press(string.Join(" ", words.Skip(1).Take(words.Length - 2)), float.Parse(words.Last()));
-					break;
-				case "hold":
-					KeyCode key = words[1] == "left" ? KeyCode.LeftArrow : KeyCode.RightArrow;
-					EngineHost.SetKey(key, true);
-					Run(float.Parse(words[2]));
-					EngineHost.SetKey(key, false);
-					break;
-				case "screen":
-					PrintScreen();
-					break;
-				case "quit":
-					Application.Quit();
-					break;
-				default:
-					Console.WriteLine("Unknown command: " + line);
-					break;
+				switch (words.Length == 0 ? "" : words[0])
+				{
+					case "":
+						break;
+					case "wait":
+						Run(float.Parse(rest));
+						break;
+					case "press":
+						Press(rest, 0);
+						break;
+					case "swipe":
+						Press(string.Join(" ", words.Skip(1).Take(words.Length - 2)), float.Parse(words.Last()));
+						break;
+					case "hold":
+						KeyCode key = words[1] == "left" ? KeyCode.LeftArrow : KeyCode.RightArrow;
+						float seconds = float.Parse(words[2]);
+						EngineHost.SetKey(key, true);
+						Run(seconds);
+						EngineHost.SetKey(key, false);
+						break;
+					case "screen":
+						PrintScreen();
+						break;
+					case "quit":
+						Application.Quit();
+						break;
+					default:
+						Console.WriteLine("Unknown command: " + line);
+						break;
+				}
+			}
+			// A command without its number or direction
+			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+			{
+				Console.WriteLine("Bad command: " + line);
 			}
 		}
 		// Unity keeps PlayerPrefs when the game closes

@@ -92,7 +92,7 @@ public class KitUITests : EngineTest
 	}
 
 	[Fact]
-	public void TapPressesOnlyShownUnclippedButtons()
+	public void TapPressesOnlyShownUnclippedButtonsWhereTheTouchBegan()
 	{
 		RecordingController screen = Add<RecordingController>("Screen", null);
 		UIButton shown = Add<UIButton>("Shown", screen, -6);
@@ -105,10 +105,32 @@ public class KitUITests : EngineTest
 
 		Tap(locked);
 		Tap(clipped);
+		// Begun off the button and released on it
+		Vector3 p = UISystem.InputCamera.WorldToScreenPoint(shown.transform.position);
+		EngineHost.SetMouse(p.x, p.y + 200, true);
+		EngineHost.Frame(1 / 60f);
+		EngineHost.SetMouse(p.x, p.y, false);
+		EngineHost.Frame(1 / 60f);
 		Tap(shown);
 
 		Assert.Equal(new[] { "Shown OnButtonPressed" }, screen.messages);
 		Assert.True(locked.IsHidden);
+	}
+
+	[Fact]
+	public void DisabledHoldButtonIsNotHeld()
+	{
+		RecordingController screen = Add<RecordingController>("Screen", null);
+		UIRepeatButton accelerate = Add<UIRepeatButton>("Accelerate", screen);
+		accelerate.PressEnabled = false;
+		ui.initialBaseElement = screen;
+		EngineHost.Frame(1 / 60f);
+
+		Vector3 p = UISystem.InputCamera.WorldToScreenPoint(accelerate.transform.position);
+		EngineHost.SetMouse(p.x, p.y, true);
+		EngineHost.Frame(1 / 60f);
+
+		Assert.False(accelerate.ButtonHeld);
 	}
 
 	[Fact]

@@ -52,7 +52,7 @@ namespace ProGamesKit
 
 		// Ground chunks are this long along x, aligned to multiples of it
 		const float ChunkSize = 10f;
-		// Width of one ground quad (the curve is sampled this often at least)
+		// Narrowest ground quad: a finer sampling step is widened to this
 		const float QuadWidth = 1f;
 		// How far the quads reach below the curve
 		const float GroundDepth = 5f;

@@ -12,6 +12,7 @@ namespace ProGamesKit.UI
 		public string frameNamePressed;
 		public List<UIEffect> activateEffects = new List<UIEffect>();
 		protected bool pressed;
+		bool touchBeganInside;
 
 		// A selector turns PressAllowed off for its items and hands them its own touches
 		public bool PressAllowed { get; set; } = true;
@@ -24,6 +25,10 @@ namespace ProGamesKit.UI
 				return false;
 			}
 			bool inside = ScreenRect.Contains(touch.position);
+			if (touch.phase == TouchPhase.Began)
+			{
+				touchBeganInside = inside;
+			}
 			// A press its selector handed on stands when the selector's own touch reaches it unallowed
 			if (touch.phase == TouchPhase.Began && PressAllowed)
 			{
@@ -32,7 +37,7 @@ namespace ProGamesKit.UI
 			}
 			else if (touch.phase == TouchPhase.Ended)
 			{
-				bool fire = inside && (pressed || PressAllowed);
+				bool fire = inside && (pressed || PressAllowed && touchBeganInside);
 				pressed = false;
 				UpdatePressedFrameSprite(false, true);
 				if (fire)
@@ -101,7 +106,7 @@ namespace ProGamesKit.UI
 		{
 			if (touch.phase == TouchPhase.Began)
 			{
-				pressed = AllowInput && ScreenRect.Contains(touch.position);
+				pressed = PressEnabled && AllowInput && ScreenRect.Contains(touch.position);
 			}
 			else if (touch.phase == TouchPhase.Ended)
 			{

@@ -14,7 +14,7 @@ namespace ProGamesKit.UI
 		// The UI camera: the one on this object, else the main camera
 		public static Camera InputCamera
 		{
-			get { return Instance == null ? Camera.main : Instance.GetComponent<Camera>() ?? Camera.main; }
+			get { return Instance == null || Instance.GetComponent<Camera>() == null ? Camera.main : Instance.GetComponent<Camera>(); }
 		}
 
 		// Receives the messages that no element handles
