@@ -14,7 +14,11 @@ namespace ProGamesKit.UI
 		// The UI camera: the one on this object, else the main camera
 		public static Camera InputCamera
 		{
-			get { return Instance == null || Instance.GetComponent<Camera>() == null ? Camera.main : Instance.GetComponent<Camera>(); }
+			get
+			{
+				Camera camera = Instance == null ? null : Instance.GetComponent<Camera>();
+				return camera != null ? camera : Camera.main;
+			}
 		}
 
 		// Receives the messages that no element handles

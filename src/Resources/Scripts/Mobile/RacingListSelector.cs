@@ -188,9 +188,8 @@ public class RacingListSelector : UIElement {
 	}
 
 	void CreateCurrentItem() {
-        object currentItemWorld = itemList.Length > 0 ? itemList[currentItemIndex] : null;
-		
 		if (OnNewItemGenerated != null && itemList.Length > 0) {
+			object currentItemWorld = itemList[currentItemIndex];
 			var args = new ListSelectorEventArgs();
 			args.listItem = currentItemWorld;
 			args.listItemIndex = currentItemIndex;
