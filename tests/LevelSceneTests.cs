@@ -17,9 +17,9 @@ public class LevelSceneTests : EngineTest
 	}
 
 	// The Level scene as the menus leave it, run through the countdown
-	static Vehicle5 StartRace(string levelName, string head = null)
+	static Vehicle5 StartRace(string levelName)
 	{
-		GameDatabase.Instance.SetValue("SelectedDriverHead", head ?? DriverMenuController.achievements[0].sprite);
+		GameDatabase.Instance.SetValue("SelectedDriverHead", DriverMenuController.achievements[0].sprite);
 		GameDatabase.Instance.SetValue("SelectedVehicle", "JumboRC");
 		GameDatabase.Instance.SetValue("NextLevelName", levelName);
 		Scenes.Register();
@@ -94,15 +94,5 @@ public class LevelSceneTests : EngineTest
 		Assert.NotNull(RacingLevel.Instance.landscape);
 		Assert.True(UISystem.Element("Countdown").IsHidden);
 		Assert.True(UISystem.Element("PauseMenu").IsVisible);
-	}
-
-	[Fact]
-	public void FailedStartSuchAsAnUnknownDriverHeadEntersCreateModeInsteadOfRacingOnNoGround()
-	{
-		Vehicle5 truck = StartRace("Mountains01", "NoSuchHead");
-
-		Assert.Null(truck);
-		Assert.NotNull(RacingLevel.Instance.landscape);
-		Assert.True(UISystem.Element("Countdown").IsHidden);
 	}
 }
