@@ -33,10 +33,11 @@ public class KitUITests : EngineTest
 		return go.GetComponent<T>();
 	}
 
-	static void Tap(UIElement e)
+	// A touch that begins beganAbove pixels over the element and ends on it
+	static void Tap(UIElement e, float beganAbove = 0)
 	{
 		Vector3 p = UISystem.InputCamera.WorldToScreenPoint(e.transform.position);
-		EngineHost.SetMouse(p.x, p.y, true);
+		EngineHost.SetMouse(p.x, p.y + beganAbove, true);
 		EngineHost.Frame(1 / 60f);
 		EngineHost.SetMouse(p.x, p.y, false);
 		EngineHost.Frame(1 / 60f);
@@ -105,12 +106,7 @@ public class KitUITests : EngineTest
 
 		Tap(locked);
 		Tap(clipped);
-		// Begun off the button and released on it
-		Vector3 p = UISystem.InputCamera.WorldToScreenPoint(shown.transform.position);
-		EngineHost.SetMouse(p.x, p.y + 200, true);
-		EngineHost.Frame(1 / 60f);
-		EngineHost.SetMouse(p.x, p.y, false);
-		EngineHost.Frame(1 / 60f);
+		Tap(shown, 200);
 		Tap(shown);
 
 		Assert.Equal(new[] { "Shown OnButtonPressed" }, screen.messages);
@@ -149,6 +145,31 @@ public class KitUITests : EngineTest
 		Assert.True(menu.IsHidden);
 		Assert.True(target.IsVisible);
 		Assert.Empty(menu.messages);
+	}
+
+	// The menus' item selectors
+	[Fact]
+	public void SwipeSelectorGivenNewItemsRemovesTheOldOnes()
+	{
+		RacingSwipeSelector selector = Add<RacingSwipeSelector>("Selector", null);
+		UIElement old = Add<UIElement>("Old", null);
+		selector.InitialiseItemList(new[] { old }, 16f);
+		selector.InitialiseItemList(new[] { Add<UIElement>("New", null) }, 16f);
+		EngineHost.Frame(1 / 60f);
+
+		Assert.True(old == null);
+	}
+
+	[Fact]
+	public void ListSelectorGivenNoItemsShowsNoArrows()
+	{
+		RacingListSelector selector = Add<RacingListSelector>("Selector", null);
+		selector.nextButtonTemplate = selector.prevButtonTemplate = Add<UIButton>("Arrow", null);
+		selector.CreateItemList(new List<object>(), 0);
+		EngineHost.Frame(1 / 60f);
+
+		Assert.True(UISystem.Element("ListNext").IsHidden);
+		Assert.True(UISystem.Element("ListPrev").IsHidden);
 	}
 }
 
