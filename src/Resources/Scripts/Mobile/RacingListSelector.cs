@@ -320,10 +320,7 @@ public class RacingListSelector : UIElement {
 
 	Vector3 GetLocalCrumbPosForIndex(int index) {
 		Vector3 result = new Vector3(-crumbSpacing * itemList.Length / 2, -(selectorItemHeight / 2 + (crumbSpacing * 1.5f)), -0.3f);
-		if ((itemList.Length & 1) == 0)
-			result.x += crumbSpacing / 2;
-		else
-			result.x += crumbSpacing / 2;
+		result.x += crumbSpacing / 2;
 		result.x += crumbSpacing * index;
 		return result;
 	}

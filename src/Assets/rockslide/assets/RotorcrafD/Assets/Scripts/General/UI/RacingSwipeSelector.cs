@@ -268,14 +268,7 @@ public class RacingSwipeSelector : UIElement
 	{
 		Vector3 gameObjectLoc = new Vector3 (-crumbSpacing * itemListElements.Length / 2, -(selectorHeight / 2 + crumbSpacing * 1.5f), -0.3f);
 
-		if (itemListElements.Length % 2 == 0)
-		{
-			gameObjectLoc.x += crumbSpacing / 2;
-		}
-		else
-		{
-			gameObjectLoc.x += crumbSpacing / 2;
-		}
+		gameObjectLoc.x += crumbSpacing / 2;
 		gameObjectLoc.x += crumbSpacing * index;
 		return gameObjectLoc;
 	}
