@@ -24,14 +24,14 @@ public class PostGameMenuController : UIController
         GameDatabase gameDatabase = GameDatabase.Instance;
         this.inGameCoinsTally = CoinsTally.Instance;
         this.inGameGemsTally = GemsTally.Instance;
-        UILabel uILabel = UISystem.Instance.GetElement("GameOverHeader") as UILabel;
+        UILabel header = UISystem.Instance.GetElement("GameOverHeader") as UILabel;
         string value = gameDatabase.GetValue<string>("NextLevelName");
         this.levelCleared = ProGamesKit.Level.Instance.levelCompleted;
         if (this.levelCleared)
         {
             int completionBonus = ProGamesKit.Level.Instance.CompletionBonus;
             int completionBonusGems = ProGamesKit.Level.Instance.CompletionBonusGems;
-            uILabel.TextValue = "Level Cleared!";
+            header.TextValue = "Level Cleared!";
             if (this.winElement != null)
             {
                 this.winElement.Show();
@@ -58,7 +58,7 @@ public class PostGameMenuController : UIController
         }
         else
         {
-            uILabel.TextValue = "Game Over!";
+            header.TextValue = "Game Over!";
             if (this.loseElement != null)
             {
                 this.loseElement.Show();
@@ -66,8 +66,8 @@ public class PostGameMenuController : UIController
         }
         if (this.gameOverTextElement != null)
         {
-            UILabel uILabel2 = this.gameOverTextElement as UILabel;
-            uILabel2.TextValue = "You finished the race!";
+            UILabel gameOverText = this.gameOverTextElement as UILabel;
+            gameOverText.TextValue = "You finished the race!";
         }
         else if (this.totalCoinsElement != null)
         {

@@ -42,10 +42,10 @@ public class PurchaseController : UIController
 	{
 		if (sender.GetType() == typeof(UIButton))
 		{
-			UIButton uIButton = (UIButton)sender;
-			string gameDatabaseValue = uIButton.gameDatabaseValue;
-			string gameDatabaseKey = uIButton.gameDatabaseKey;
-			switch (uIButton.onPressedMessage)
+			UIButton button = (UIButton)sender;
+			string gameDatabaseValue = button.gameDatabaseValue;
+			string gameDatabaseKey = button.gameDatabaseKey;
+			switch (button.onPressedMessage)
 			{
 				case "Store_Purchase":
 					GameServices.IAPPurchaseConsumableItem(gameDatabaseValue);
@@ -104,97 +104,97 @@ public class PurchaseController : UIController
 
 	public static UIButton CreatePurchaseItem(IAPProduct product, int listIndex, Transform parentTransform)
 	{
-		Transform transform = UISystem.Instance.GetElement("IAPProductTemplate").transform;
-		transform.GetComponent<UIElement>().RequestHide();
-		GameObject gameObject = UnityEngine.Object.Instantiate(transform.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
-		UIButton uIButton = gameObject.GetComponent<UIButton>();
-		UIElement uIElement = uIButton.transform.FindChild("Title").GetComponent<UIElement>();
-		UIElement uIElement2 = uIButton.transform.FindChild("Value").GetComponent<UIElement>();
-		UIElement uIElement3 = uIButton.transform.FindChild("Description").GetComponent<UIElement>();
-		UIElement uIElement4 = uIButton.transform.FindChild("Icon").GetComponent<UIElement>();
-		uIElement.TextValue = product.title.Replace(" (Stunt Truck Racing)", string.Empty);
-		uIElement2.TextValue = product.price + " " + product.currencyCode;
-		string text = string.Empty;
+		Transform template = UISystem.Instance.GetElement("IAPProductTemplate").transform;
+		template.GetComponent<UIElement>().RequestHide();
+		GameObject item = UnityEngine.Object.Instantiate(template.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+		UIButton button = item.GetComponent<UIButton>();
+		UIElement title = button.transform.FindChild("Title").GetComponent<UIElement>();
+		UIElement price = button.transform.FindChild("Value").GetComponent<UIElement>();
+		UIElement description = button.transform.FindChild("Description").GetComponent<UIElement>();
+		UIElement icon = button.transform.FindChild("Icon").GetComponent<UIElement>();
+		title.TextValue = product.title.Replace(" (Stunt Truck Racing)", string.Empty);
+		price.TextValue = product.price + " " + product.currencyCode;
+		string descriptionText = string.Empty;
 		if (product.productId.ToLower().Contains("coins"))
 		{
-			text = "~ ";
+			descriptionText = "~ ";
 		}
 		else if (product.productId.ToLower().Contains("gems") || product.productId.ToLower().Contains("promo"))
 		{
-			text = "% ";
+			descriptionText = "% ";
 		}
-		text += GameServices.GetIAPAmountFromDescription(product.productId);
-		uIElement3.TextValue = text;
-		gameObject.transform.parent = parentTransform;
-		gameObject.name = "IAPProductButton_" + listIndex;
-		float x = (listIndex >= 0) ? (-11f + (float)listIndex * 7.33f) : 0f;
-		gameObject.transform.localPosition = new Vector3(x, -1f, -0.1f);
-		uIButton.InitUI();
-		uIButton.gameDatabaseKey = "Purchase";
-		uIButton.onPressedMessage = "Store_Purchase";
-		uIButton.gameDatabaseValue = product.productId;
-		string iconNameFromTitle = PurchaseController.GetIconNameFromTitle(product.title);
-		if (!string.IsNullOrEmpty(iconNameFromTitle))
+		descriptionText += GameServices.GetIAPAmountFromDescription(product.productId);
+		description.TextValue = descriptionText;
+		item.transform.parent = parentTransform;
+		item.name = "IAPProductButton_" + listIndex;
+		float x = (listIndex >= 0) ? (-11f + listIndex * 7.33f) : 0f;
+		item.transform.localPosition = new Vector3(x, -1f, -0.1f);
+		button.InitUI();
+		button.gameDatabaseKey = "Purchase";
+		button.onPressedMessage = "Store_Purchase";
+		button.gameDatabaseValue = product.productId;
+		string iconName = PurchaseController.GetIconNameFromTitle(product.title);
+		if (!string.IsNullOrEmpty(iconName))
 		{
-			uIElement4.frameName = iconNameFromTitle;
+			icon.frameName = iconName;
 		}
-		uIButton.Show();
-		return uIButton;
+		button.Show();
+		return button;
 	}
 
 	private void DestroyAllPurchaseItems()
 	{
-		GameObject[] array = (from p in base.GetComponentsInChildren<UIButton>()
+		GameObject[] purchaseItems = (from p in base.GetComponentsInChildren<UIButton>()
 		where p.gameObject.name.Contains("IAPProductButton")
 		select p.gameObject).ToArray<GameObject>();
-		foreach (GameObject gameObject in array)
+		foreach (GameObject item in purchaseItems)
 		{
-			UnityEngine.Object.DestroyImmediate(gameObject.gameObject);
+			UnityEngine.Object.DestroyImmediate(item);
 		}
 	}
 
 	private static string GetIconNameFromTitle(string title)
 	{
-		string text = title.ToLower();
-		if (text.Contains("coin"))
+		string lowerTitle = title.ToLower();
+		if (lowerTitle.Contains("coin"))
 		{
-			if (text.Contains("hand"))
+			if (lowerTitle.Contains("hand"))
 			{
 				return "IAPCoinHandful";
 			}
-			if (text.Contains("pile"))
+			if (lowerTitle.Contains("pile"))
 			{
 				return "IAPCoinPile";
 			}
-			if (text.Contains("sack"))
+			if (lowerTitle.Contains("sack"))
 			{
 				return "IAPCoinSack";
 			}
-			if (text.Contains("chest"))
+			if (lowerTitle.Contains("chest"))
 			{
 				return "IAPCoinChest";
 			}
 		}
-		else if (text.Contains("gem"))
+		else if (lowerTitle.Contains("gem"))
 		{
-			if (text.Contains("hand"))
+			if (lowerTitle.Contains("hand"))
 			{
 				return "IAPGemHandful";
 			}
-			if (text.Contains("pile"))
+			if (lowerTitle.Contains("pile"))
 			{
 				return "IAPGemPile";
 			}
-			if (text.Contains("sack"))
+			if (lowerTitle.Contains("sack"))
 			{
 				return "IAPGemSack";
 			}
-			if (text.Contains("chest"))
+			if (lowerTitle.Contains("chest"))
 			{
 				return "IAPGemChest";
 			}
 		}
-		else if (text.Contains("offer"))
+		else if (lowerTitle.Contains("offer"))
 		{
 			return "IAPGemSack";
 		}
@@ -276,31 +276,31 @@ public class PurchaseController : UIController
 
 	private void OnBrowsingStoreEnter()
 	{
-		List<IAPProduct> list = (from p in this.availableProducts
+		List<IAPProduct> products = (from p in this.availableProducts
 		where p.productId.ToLower().Contains(this.productFilter)
 		select p).OrderBy((IAPProduct p) => PurchaseController.NameSortValue(p.productId)).ToList<IAPProduct>();
-		for (int i = 0; i < list.Count; i++)
+		for (int i = 0; i < products.Count; i++)
 		{
-			PurchaseController.CreatePurchaseItem(list[i], i, base.transform);
+			PurchaseController.CreatePurchaseItem(products[i], i, base.transform);
 		}
 	}
 
 	private static int NameSortValue(string name)
 	{
-		string text = name.ToLower();
-		if (text.Contains("handful"))
+		string lowerName = name.ToLower();
+		if (lowerName.Contains("handful"))
 		{
 			return 0;
 		}
-		if (text.Contains("pile"))
+		if (lowerName.Contains("pile"))
 		{
 			return 1;
 		}
-		if (text.Contains("sack"))
+		if (lowerName.Contains("sack"))
 		{
 			return 2;
 		}
-		if (text.Contains("chest"))
+		if (lowerName.Contains("chest"))
 		{
 			return 3;
 		}
