@@ -26,13 +26,13 @@ public class RacingLevelMenu : UIController
 	
 	public RacingSwipeSelector levelSelector;
 	static List<LevelDefinition<string>> levelDefs;
-	public static new List<LevelDefinition<string>> LevelDefs 
+	public static List<LevelDefinition<string>> LevelDefs 
 	{
 		get {return levelDefs;}
 	}
 	const string levelHeadersFileName = "LevelHeaders";
 	int lastPressedLevelIndex;
-	public static new void LoadLevelDefs()
+	public static void LoadLevelDefs()
 	{
 		if (levelDefs == null)
 		{
@@ -66,7 +66,7 @@ public class RacingLevelMenu : UIController
 			levelDefs = levelDefs.Where(ld => ld.sort >= 0).ToList();
 		}
 	}
-	protected static new LevelDefinition<string> LoadLevelHeader(TextAsset textAsset, string levelName)
+	protected static LevelDefinition<string> LoadLevelHeader(TextAsset textAsset, string levelName)
 	{
 		try
 		{
@@ -90,7 +90,7 @@ public class RacingLevelMenu : UIController
 			return null;
 		}
 	}
-	public static new bool SaveLevelHeadersToFile(string fileName, List<LevelDefinition<string>> levelHeaders)
+	public static bool SaveLevelHeadersToFile(string fileName, List<LevelDefinition<string>> levelHeaders)
 	{
 		try
 		{
@@ -107,13 +107,12 @@ public class RacingLevelMenu : UIController
 			return false;
 		}
 	}
-	public static new List<LevelDefinition<string>> LoadLevelHeadersFromResource(string resourceName)
+	public static List<LevelDefinition<string>> LoadLevelHeadersFromResource(string resourceName)
 	{
 		try
 		{
-			string resourcePath = resourceName;
 			Debug.Log("Loading Level Headers from resource " + resourceName);
-			TextAsset textAsset = Resources.Load(resourcePath) as TextAsset;
+			TextAsset textAsset = Resources.Load(resourceName) as TextAsset;
 			List<LevelDefinition<string>> result = Serializer.Deserialize<List<LevelDefinition<string>>>(textAsset.text);
 			return result;
 		}
@@ -235,7 +234,7 @@ public class RacingLevelMenu : UIController
 		Camera.main.GetComponent<CameraWarpController>().WarpToPoint(cameraWarpPoint);
 		
 		
-		if (!GameDatabase.Instance.TryGetValue<int>("RacingLevelMenu_LastShownTier", out selectedTier))
+		if (!GameDatabase.Instance.TryGetValue<int>(TierMenu.lastShownTierSelectionKey, out selectedTier))
 		{
 			selectedTier = 0;
 		}
@@ -319,9 +318,7 @@ public class RacingLevelMenu : UIController
 		newButton.onPressedMessage = levelSelectedMessage;
 		newButton.gameDatabaseValue = levelIndex.ToString();
 		
-		UIButton button = newElement.GetComponent<UIButton>();
-		
-		button.transform.FindChild("Title").GetComponent<UIElement>().TextValue = levelName;
+		newButton.transform.FindChild("Title").GetComponent<UIElement>().TextValue = levelName;
 		
 		SetupLevelItem(newButton, levelName, levelDef);
 		
@@ -397,7 +394,7 @@ public class RacingLevelMenu : UIController
 			}
 		}
 		
-		newButton.transform.FindChild("Value").GetComponent<UIElement>().TextValue = valueText.ToString();
+		newButton.transform.FindChild("Value").GetComponent<UIElement>().TextValue = valueText;
 	}
 	
 	void GenerateLevelPreview(UIButton button, bool purchased)
