@@ -170,11 +170,11 @@ public class DriverMenuController : UIController
 		if (currentHeadButton != null)
 			GameObject.DestroyImmediate(currentHeadButton.gameObject);
 
-		// Create the new button from the tier template
-		Transform tierTemplateTransform = UISystem.Instance.GetElement("HeadSelectTemplate").transform;
-		tierTemplateTransform.GetComponent<UIElement>().RequestHide();
+		// Create the new button from the head template
+		Transform headTemplateTransform = UISystem.Instance.GetElement("HeadSelectTemplate").transform;
+		headTemplateTransform.GetComponent<UIElement>().RequestHide();
 
-		GameObject newItemButton = Instantiate(tierTemplateTransform.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
+		GameObject newItemButton = Instantiate(headTemplateTransform.gameObject, Vector3.zero, Quaternion.identity) as GameObject;
 		UIButton newIButton = newItemButton.GetComponent<UIButton>();
 
 		// Parent and position the new button
@@ -220,7 +220,7 @@ public class DriverMenuController : UIController
 		GameObject container = new GameObject("buttons", typeof(ProGamesKit.UI.UIElement));
 		Transform cTrans = container.transform;
 		cTrans.parent = transform;
-		cTrans.transform.localPosition = Vector3.zero;
+		cTrans.localPosition = Vector3.zero;
 
 		ProGamesKit.UI.UIElement screen = container.GetComponent<ProGamesKit.UI.UIElement>();
 		screen.InitUI();

@@ -80,7 +80,7 @@ public class GarageController : UIController
 	
 	float categoryButtonsWidth = 14f;
 	string[] categoryNames = new string[] { "Car", "Wheels", "Engine", "Panel Kit", "Driver" };
-	string[] categoryButtonFameNames = new string[] { "Car", "Wheel", "Engine", "Paint", "Driver" };
+	string[] categoryButtonFrameNames = new string[] { "Car", "Wheel", "Engine", "Paint", "Driver" };
 	string[] categoryUpgradeOnNames = new string[] { "Upgrade_onhandling", "Upgrade_ongrip", "Upgrade_onpower", string.Empty, string.Empty };
 	string[] categoryPartTypes = new string[] { "Car", "Wheel", "Engine", "PanelKit", "DriverHead" };
 
@@ -351,8 +351,8 @@ public class GarageController : UIController
 			categoryObject.transform.parent = this.categoryButtonsParent;
 			categoryObject.name = this.categoryNames[i];
 			categoryButton.transform.localPosition = new Vector3(x, 0f, 0f);
-			categoryButton.frameName = categoryButtonFameNames[i] + "Off";
-			categoryButton.frameNamePressed = categoryButtonFameNames[i] + "On";
+			categoryButton.frameName = categoryButtonFrameNames[i] + "Off";
+			categoryButton.frameNamePressed = categoryButtonFrameNames[i] + "On";
 			categoryButton.maintainFrameAspect = true;
 			categoryButton.onPressedMessage = categorySelectedMessage;
 			categoryButton.InitUI();
@@ -402,17 +402,17 @@ public class GarageController : UIController
 				UIButton categoryButton = categoryButtons[i];
 				if (i == currentCategoryIndex)
 				{
-					categoryButton.frameName = categoryButtonFameNames[i] + "On";
-					categoryButton.frameNamePressed = categoryButtonFameNames[i] + "On";
+					categoryButton.frameName = categoryButtonFrameNames[i] + "On";
+					categoryButton.frameNamePressed = categoryButtonFrameNames[i] + "On";
 					categoryButton.PressEnabled = false;
 					
 					// Build sprites immediately to turn off transitions.
-					categoryButton.CreateFrameSprites(categoryButtonFameNames[i] + "On");
+					categoryButton.CreateFrameSprites(categoryButtonFrameNames[i] + "On");
 				}
 				else
 				{
-					categoryButton.frameName = categoryButtonFameNames[i] + "Off";
-					categoryButton.frameNamePressed = categoryButtonFameNames[i] + "On";
+					categoryButton.frameName = categoryButtonFrameNames[i] + "Off";
+					categoryButton.frameNamePressed = categoryButtonFrameNames[i] + "On";
 					categoryButton.PressEnabled = true;
 					
 					// Build sprites immediately to turn off transitions.
@@ -711,19 +711,19 @@ public class GarageController : UIController
 	
 	private void ShowHandlingUpgrade()
 	{
-		this.currentCategoryIndex = ((string[])this.categoryNames.Clone()).ToList().IndexOf("Car");
+		this.currentCategoryIndex = this.categoryNames.ToList().IndexOf("Car");
 		CreateCategoryOptions();
 	}
 	
 	private void ShowGripUpgrade()
 	{
-		this.currentCategoryIndex = ((string[])this.categoryNames.Clone()).ToList().IndexOf("Wheels");
+		this.currentCategoryIndex = this.categoryNames.ToList().IndexOf("Wheels");
 		CreateCategoryOptions();
 	}
 	
 	private void ShowPowerUpgrade()
 	{
-		this.currentCategoryIndex = ((string[])this.categoryNames.Clone()).ToList().IndexOf("Engine");
+		this.currentCategoryIndex = this.categoryNames.ToList().IndexOf("Engine");
 		CreateCategoryOptions();
 	}
 }

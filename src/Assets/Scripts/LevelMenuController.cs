@@ -558,8 +558,7 @@ public class LevelMenuController : UIController
 
     protected int GetItemCost(string itemName)
     {
-        int itemCost = testItemCost;
-        return itemCost;
+        return testItemCost;
     }
 
     protected bool PurchaseItem(string itemDatabaseValue)

@@ -174,8 +174,8 @@ public class MainMenuController : UIController
 
         CoinsTally.Instance.Show();
         GemsTally.Instance.Show();
-        UIElement localStore = UISystem.Instance.GetElement("Facebook");
-        localStore.Show();
+        UIElement facebookButton = UISystem.Instance.GetElement("Facebook");
+        facebookButton.Show();
 
         UIElement unityAdsButton = UISystem.Instance.GetElement("WatchUnityAd");
         unityAdsButton.Show();
@@ -228,8 +228,8 @@ public class MainMenuController : UIController
 
     public static void HideConfirmDialog()
     {
-        UIElement insufficientFundsDialog = UISystem.Instance.GetElement("ConfirmPurchase");
-        insufficientFundsDialog.RequestHide();
+        UIElement confirmDialog = UISystem.Instance.GetElement("ConfirmPurchase");
+        confirmDialog.RequestHide();
     }
 
     public static void ShowInsufficientFundsDialog()

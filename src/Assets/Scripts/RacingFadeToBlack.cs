@@ -82,7 +82,7 @@ public class RacingFadeToBlack : MonoBehaviour {
 	
 	float ClampedDeltaTime {
 		// Get the deltaTime but limit it within a certain range to make fading more stable.
-		get { return Mathf.Clamp(Time.deltaTime, 0.016666668f, 0.06666667f); }
+		get { return Mathf.Clamp(Time.deltaTime, 1f / 60f, 1f / 15f); }
 	}
 	
 	void OnGUI() {

@@ -189,11 +189,11 @@ public class RacingListSelector : UIElement {
 
 	void CreateCurrentItem() {
 		if (OnNewItemGenerated != null && itemList.Length > 0) {
-			object currentItemWorld = itemList[currentItemIndex];
+			object currentItem = itemList[currentItemIndex];
 			var args = new ListSelectorEventArgs();
-			args.listItem = currentItemWorld;
+			args.listItem = currentItem;
 			args.listItemIndex = currentItemIndex;
-			OnNewItemGenerated(currentItemWorld, args);
+			OnNewItemGenerated(currentItem, args);
 			currentFocusElement = args.outElement;
 			
 			if (currentFocusElement != null && currentFocusElement is UIButton) {
@@ -281,7 +281,7 @@ public class RacingListSelector : UIElement {
 			DestroyImmediate(crumbMarker.gameObject);
 
 		if (markerTemplate != null) {
-			GameObject cmGO = (GameObject)Instantiate(markerTemplate.gameObject) as GameObject;
+			GameObject cmGO = (GameObject)Instantiate(markerTemplate.gameObject);
 			cmGO.transform.parent = transform;
 			cmGO.name = "CrumbMarker";
 			crumbMarker = cmGO.GetComponent<UIElement>();
@@ -299,7 +299,7 @@ public class RacingListSelector : UIElement {
 
 		crumbs = new UIElement[itemList.Length];
 		for (int i = 0; i < itemList.Length; i++) {
-			GameObject crumbGO = (GameObject)Instantiate(crumbTemplate.gameObject) as GameObject;
+			GameObject crumbGO = (GameObject)Instantiate(crumbTemplate.gameObject);
 			crumbGO.transform.parent = transform;
 			crumbGO.name = "Crumb" + i;
 

@@ -19,11 +19,11 @@ public class RacingSwipeSelector : UIElement
 	private UIElement[] itemListElements;		// The items to swipe through.
 	private float itemSpacing;					// World distance between each item.
 	private float swipeOffset;					// Current distance from centre.
-	private float swipeMomentum;				// Inertia of the membas.
+	private float swipeMomentum;				// Inertia of the members.
 	private float heldMovement;					// Current movement before considered dragged.
 	private float heldTime;						// Time dragged.
 	private float touchTimeOut;					// Time for tap on items after they've dragged.
-	public Bounds clippingBounds;				// Clip for all the membas.
+	public Bounds clippingBounds;				// Clip for all the members.
 
 	#region Item List
 
@@ -128,7 +128,7 @@ public class RacingSwipeSelector : UIElement
 			pos.x = swipeOffset;
 			itemListParent.transform.localPosition = pos;
 
-			// Clip membas.
+			// Clip members.
 			for (int i = 0; i < itemListElements.Length; i++)
 			{
 				itemListElements[i].ClipAgainstWorldBounds(clippingBounds);
@@ -153,10 +153,10 @@ public class RacingSwipeSelector : UIElement
 		Vector3 pos = transform.position;
 		float halfW = selectorWidth / 2;
 		float halfH = selectorHeight / 2; 
-		Rect worldRect = GetScreenSpaceRect(new Vector3(pos.x - halfW, pos.y - halfH, 0), new Vector3(pos.x + halfW, pos.y + halfH, 0));
+		Rect screenRect = GetScreenSpaceRect(new Vector3(pos.x - halfW, pos.y - halfH, 0), new Vector3(pos.x + halfW, pos.y + halfH, 0));
 
 		InputManager.Touch heldTouch;
-		if (InputManager.IsHeldWithin(worldRect, out heldTouch))
+		if (InputManager.IsHeldWithin(screenRect, out heldTouch))
 		{
 			// Handle swipe and momentum whilst touch is held down.
 			if (heldTouch.phase != TouchPhase.Ended)

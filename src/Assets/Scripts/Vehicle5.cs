@@ -223,8 +223,7 @@ public class Vehicle5 : MonoBehaviour
 		axleRear.CollidesWith = Category.None;
 		axleRear.ResetMassData();
 		
-		float a1 = angle;
-		Microsoft.Xna.Framework.FVector2 axisRear = new Microsoft.Xna.Framework.FVector2(-Mathf.Cos(a1),Mathf.Sin(a1));
+		Microsoft.Xna.Framework.FVector2 axisRear = new Microsoft.Xna.Framework.FVector2(-Mathf.Cos(angle),Mathf.Sin(angle));
 		springRear = new FSPrismaticJoint(cart, axleRear, axleRear.Position - cart.Position, new Microsoft.Xna.Framework.FVector2(0.0f, 0.0f), axisRear);
 		springRear.LowerLimit = -1.0f;
 		springRear.UpperLimit = 4.0f;
@@ -246,8 +245,7 @@ public class Vehicle5 : MonoBehaviour
 		
 		
 		
-		float a2 = angle;
-		Microsoft.Xna.Framework.FVector2 axisFront = new Microsoft.Xna.Framework.FVector2(-Mathf.Cos(a2),Mathf.Sin(a2));
+		Microsoft.Xna.Framework.FVector2 axisFront = new Microsoft.Xna.Framework.FVector2(-Mathf.Cos(angle),Mathf.Sin(angle));
 		springFront = new FSPrismaticJoint(cart, axleFront, axleFront.Position - cart.Position, new Microsoft.Xna.Framework.FVector2(0.0f, 0.0f), axisFront);
 		springFront.LowerLimit = -1.0f;
 		springFront.UpperLimit = 4.0f;
@@ -441,8 +439,8 @@ public class Vehicle5 : MonoBehaviour
 				float emissionRate = 0.0f;
 				if (Mathf.Abs(frontWheel.body.LinearVelocity.X) > 2.0f)
 				{
-					float dragMass = frontWheel.TangentSpeed;
-					emissionRate = originalEmissionRateFront * Mathf.Clamp(Mathf.Abs(dragMass) * 0.1f, 0.0f, 1.0f);
+					float tangentSpeed = frontWheel.TangentSpeed;
+					emissionRate = originalEmissionRateFront * Mathf.Clamp(Mathf.Abs(tangentSpeed) * 0.1f, 0.0f, 1.0f);
 				}
 				
 				particleFrontWheel.emissionRate = emissionRate;
@@ -467,8 +465,8 @@ public class Vehicle5 : MonoBehaviour
 				float emissionRate = 0.0f;
 				if (Mathf.Abs(rearWheel.body.LinearVelocity.X) > 2.0f)
 				{
-					float dragMass = rearWheel.TangentSpeed;
-					emissionRate = originalEmissionRateRear * Mathf.Clamp(Mathf.Abs(dragMass) * 0.1f, 0.0f, 1.0f);
+					float tangentSpeed = rearWheel.TangentSpeed;
+					emissionRate = originalEmissionRateRear * Mathf.Clamp(Mathf.Abs(tangentSpeed) * 0.1f, 0.0f, 1.0f);
 				}
 				
 				particleRearWheel.emissionRate = emissionRate;
@@ -537,7 +535,7 @@ public class Vehicle5 : MonoBehaviour
 			inAirInputBalance = -1.0f;
 		}
 		
-		float wheelSpeed1 = (Mathf.Abs(motorRear.JointSpeed) + Mathf.Abs(motorFront.JointSpeed)) / 2.0f * 80.0f;
+		float targetRPM = (Mathf.Abs(motorRear.JointSpeed) + Mathf.Abs(motorFront.JointSpeed)) / 2.0f * 80.0f;
 		float tiltDirection = Mathf.Clamp(-cart.LinearVelocity.X, -1.0f, 1.0f);
 		float tiltAmount = tiltDirection * (motorRear.GetMotorTorque(1.0f) * (1.0f - motorWeightDistribution) + 
 												motorFront.GetMotorTorque(1.0f) * motorWeightDistribution) / 2.0f * 4.0f;
@@ -551,19 +549,19 @@ public class Vehicle5 : MonoBehaviour
 			
 			if (_accelerateNeutral)
 			{
-				wheelSpeed1 = Mathf.Min(engineSound.fSimulatedRPM + Time.deltaTime * (engineTorque * 40.0f), engineSound.maxRPM);
+				targetRPM = Mathf.Min(engineSound.fSimulatedRPM + Time.deltaTime * (engineTorque * 40.0f), engineSound.maxRPM);
 				engineSound.OnOffBlend = (engineSound.m_fOffOnBlend * 1.0f + 1.6f) / 3.0f;
 								
-				if (wheelSpeed1 == engineSound.maxRPM)
+				if (targetRPM == engineSound.maxRPM)
 				{
-					wheelSpeed1 = engineSound.maxRPM - 1200.0f;
+					targetRPM = engineSound.maxRPM - 1200.0f;
 					engineSound.OnOffBlend = -1.0f;
 				}
 			}
 			else
 			{
 				// Decelerate
-				wheelSpeed1 = engineSound.fSimulatedRPM - Time.deltaTime * 3000.0f;
+				targetRPM = engineSound.fSimulatedRPM - Time.deltaTime * 3000.0f;
 				engineSound.OnOffBlend = (engineSound.m_fOffOnBlend * 1.0f + -1.0f) / 3.0f;
 			}				
 		}
@@ -589,7 +587,7 @@ public class Vehicle5 : MonoBehaviour
 			launchingRPM -= 3500.0f * Time.deltaTime;
 			
 			cart.ApplyForce(new Microsoft.Xna.Framework.FVector2(engineTorque * launchingRPM / 8000.0f * Time.deltaTime / Time.fixedDeltaTime, 0.0f));
-			wheelSpeed1 = Mathf.Max(launchingRPM, wheelSpeed1);
+			targetRPM = Mathf.Max(launchingRPM, targetRPM);
 		}
 		
 		if (reducePowerWithDamage)
@@ -613,7 +611,7 @@ public class Vehicle5 : MonoBehaviour
 			axleFront.ApplyTorque(-motorFront.MaxMotorTorque * (maxWheelieAssist * handling) * inAirInputBalance);
 		}
 		
-		engineSound.RPM = (engineSound.fSimulatedRPM * 1.0f + wheelSpeed1 * 2.0f) / 3.0f;
+		engineSound.RPM = (engineSound.fSimulatedRPM * 1.0f + targetRPM * 2.0f) / 3.0f;
 		engineSound.OnOffBlend = (engineSound.m_fOffOnBlend * 1.0f + tiltAmount * 2.0f) / 3.0f;
 		
 		_accelerate = false;

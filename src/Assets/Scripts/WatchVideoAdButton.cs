@@ -14,9 +14,8 @@ public class WatchVideoAdButton : UIButton {
 
 	public TimeSpan GetTimeSinceLastAdView() {
 		if (PlayerPrefs.HasKey(lastViewTimeKey)) {
-			long tickParse = long.Parse(PlayerPrefs.GetString(lastViewTimeKey));
-			DateTime utcNow = DateTime.UtcNow;
-			return TimeSpan.FromTicks(utcNow.Ticks - tickParse);
+			long lastViewTicks = long.Parse(PlayerPrefs.GetString(lastViewTimeKey));
+			return TimeSpan.FromTicks(DateTime.UtcNow.Ticks - lastViewTicks);
 		}
 		
 		return new TimeSpan(24, 0, 0);
@@ -24,8 +23,7 @@ public class WatchVideoAdButton : UIButton {
 	
 	public void SetTimeAtLastAdViewToNow() {		
 		Debug.Log("Setting last ad view time!");
-		DateTime utcNow = DateTime.UtcNow;
-		PlayerPrefs.SetString(lastViewTimeKey, utcNow.Ticks.ToString());
+		PlayerPrefs.SetString(lastViewTimeKey, DateTime.UtcNow.Ticks.ToString());
 	}
 
 	protected override void OnShow()
@@ -76,12 +74,12 @@ public class WatchVideoAdButton : UIButton {
 		else {
 			awardGems = 0;
 
-			TimeSpan tTimeTilCanButton = new TimeSpan(0, 5, 0) - t;
+			TimeSpan timeUntilAvailable = new TimeSpan(0, 5, 0) - t;
 		
 			frameName = "WatchAdDisabled";
 			CreateFrameSprites(frameName);
 			if (GameServices.IsReady())
-				TextValue = string.Format("{0}:{1:00}",  tTimeTilCanButton.Minutes, tTimeTilCanButton.Seconds);
+				TextValue = string.Format("{0}:{1:00}",  timeUntilAvailable.Minutes, timeUntilAvailable.Seconds);
 			else
 				TextValue = "...";
 			awardGemsText.TextValue = string.Empty;

@@ -77,14 +77,14 @@ public class VehicleParts
     {
     	// Load defaults for selected vehicle
 		GameDatabase gameDatabase = GameDatabase.Instance;
-    	VehicleSetup setupCar1 = vehicles.Where(v => v.name == vehicleName).FirstOrDefault();
+    	VehicleSetup setup = vehicles.Where(v => v.name == vehicleName).FirstOrDefault();
 
-		gameDatabase.SetValueIfKeyUnique(vehicleName + "Body", setupCar1.body);
-		gameDatabase.SetValueIfKeyUnique(vehicleName + "Wheel", setupCar1.wheel);
-		gameDatabase.SetValueIfKeyUnique(vehicleName + "Engine", setupCar1.engine);
-		gameDatabase.SetValueIfKeyUnique(vehicleName + "Suspension", setupCar1.suspension);
-		gameDatabase.SetValueIfKeyUnique(vehicleName + "PanelKit", setupCar1.panelKit);
-		gameDatabase.SetValueIfKeyUnique(vehicleName + "Handling", setupCar1.handling);
+		gameDatabase.SetValueIfKeyUnique(vehicleName + "Body", setup.body);
+		gameDatabase.SetValueIfKeyUnique(vehicleName + "Wheel", setup.wheel);
+		gameDatabase.SetValueIfKeyUnique(vehicleName + "Engine", setup.engine);
+		gameDatabase.SetValueIfKeyUnique(vehicleName + "Suspension", setup.suspension);
+		gameDatabase.SetValueIfKeyUnique(vehicleName + "PanelKit", setup.panelKit);
+		gameDatabase.SetValueIfKeyUnique(vehicleName + "Handling", setup.handling);
     }
 
     public static bool AddFromResource(string resourceName)
