@@ -77,9 +77,9 @@ namespace ProGamesKit.UI
 			RefreshChildren();
 			foreach (InputManager.Touch touch in InputManager.Touches.ToArray())
 			{
-				foreach (UIElement e in elements.Where(Takes).ToArray())
+				foreach (UIElement e in elements.Where(TakesInput).ToArray())
 				{
-					if (e != null && Takes(e))
+					if (e != null && TakesInput(e))
 					{
 						e.ProcessInput(touch);
 					}
@@ -94,7 +94,7 @@ namespace ProGamesKit.UI
 			}
 		}
 
-		bool Takes(UIElement e)
+		bool TakesInput(UIElement e)
 		{
 			return e.IsVisible && e.AllowInput && (ModalDialog == null || ModalDialog.Contains(e));
 		}
