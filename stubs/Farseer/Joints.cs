@@ -119,9 +119,9 @@ namespace FarseerPhysics.Dynamics.Joints
 		{
 			FSBody a = BodyA, b = BodyB;
 			Geometry(out FVector2 ra, out FVector2 rb, out FVector2 d, out FVector2 axis);
-			FVector2 n = new FVector2(-axis.Y, axis.X), zero = new FVector2(0, 0);
+			FVector2 n = new FVector2(-axis.Y, axis.X);
 			perp.Prepare(a, b, n, FVector2.Cross(d + ra, n), FVector2.Cross(rb, n), 0, soft.BiasRate * FVector2.Dot(d, n), soft);
-			angle.Prepare(a, b, zero, 1, 1, 0, soft.BiasRate * (b.A - a.A - refAngle), soft);
+			angle.Prepare(a, b, new FVector2(0, 0), 1, 1, 0, soft.BiasRate * (b.A - a.A - refAngle), soft);
 			float axA = FVector2.Cross(d + ra, axis), axB = FVector2.Cross(rb, axis), t = FVector2.Dot(d, axis);
 			damper.Gamma = 1 / (h * AxisDamping);
 			damper.Prepare(a, b, axis, axA, axB, 0, 0, soft);
