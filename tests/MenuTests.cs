@@ -3,8 +3,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The menu jobs, played through the player as a person would
-public class MenuJobTests
+// The menus, played through the player as a person would
+public class MenuTests
 {
 	static string[] With(string[] first, params string[] then)
 	{
@@ -55,7 +55,7 @@ public class MenuJobTests
 	}
 
 	[Fact]
-	public void MainMenuButtonsOpenFacebookStoreDebugValuesAndQuitAfterTheFade()
+	public void MainMenuButtonsOpenFacebookSaveDebugValuesAndQuitAfterTheFade()
 	{
 		using (PlayerRun player = new PlayerRun())
 		{

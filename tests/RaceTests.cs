@@ -2,8 +2,8 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// The race jobs, played through the player as a person would
-public class RaceJobTests
+// Races, played through the player as a person would
+public class RaceTests
 {
 	static string[] Race(params string[] then)
 	{
